@@ -1,0 +1,123 @@
+using System.Collections.Immutable;
+using System.Linq;
+using System.Text;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
+using Microsoft.CodeAnalysis.CSharp.Syntax;
+using Microsoft.CodeAnalysis.Text;
+
+namespace Code.Infrastructure.Generators
+{
+    [Generator]
+    public class SceneLoaderGenerator : IIncrementalGenerator
+    {
+        public void Initialize(IncrementalGeneratorInitializationContext context)
+        {
+            // Collecting every match into one array lets a single output file be regenerated
+            // whenever any marked enum changes.
+            IncrementalValueProvider<ImmutableArray<INamedTypeSymbol>> enums =
+                context.SyntaxProvider.CreateSyntaxProvider(
+                        static (s, _) => IsSyntaxTargetForGeneration(s),
+                        static (ctx, _) => GetSemanticTargetForGeneration(ctx))
+                    .Where(static m => m is not null)
+                    .Collect();
+
+            context.RegisterSourceOutput(enums,
+                static (spc, source) => Execute(spc, source));
+        }
+
+        private static bool IsSyntaxTargetForGeneration(SyntaxNode node)
+            => node is EnumDeclarationSyntax;
+
+        private static INamedTypeSymbol GetSemanticTargetForGeneration(GeneratorSyntaxContext context)
+        {
+            var enumDeclarationSyntax = (EnumDeclarationSyntax)context.Node;
+            var symbol = context.SemanticModel.GetDeclaredSymbol(enumDeclarationSyntax) as INamedTypeSymbol;
+            if (symbol == null || symbol.TypeKind != TypeKind.Enum)
+                return null;
+
+            // The lookup uses a metadata name with no namespace, so only an attribute class
+            // declared in the global namespace as exactly SceneIdEnum is matched; if none exists,
+            // nothing is generated.
+            var attributeData = context.SemanticModel.Compilation.GetTypeByMetadataName("SceneIdEnum");
+            if (attributeData == null)
+                return null;
+
+            if (symbol.GetAttributes().Any(attr => 
+                    SymbolEqualityComparer.Default.Equals(attr.AttributeClass, attributeData)))
+            {
+                return symbol;
+            }
+
+            return null;
+        }
+        
+        private static void Execute(SourceProductionContext context, ImmutableArray<INamedTypeSymbol> enums)
+        {
+            // Skipping empty input also skips SetupScenesInfo, so the partial call compiles away
+            // when no enum is marked.
+            if (enums.IsDefaultOrEmpty)
+                return;
+
+            var enumList = enums.Where(e => e != null).Cast<INamedTypeSymbol>().ToList();
+            if (!enumList.Any())
+                return;
+
+            var builder = new StringBuilder();
+            var callbackCases = new StringBuilder();
+            var interfaces = new StringBuilder();
+
+            foreach (var enumSymbol in enumList)
+            {
+                if (enumSymbol.TypeKind != TypeKind.Enum)
+                    continue;
+
+                // Enum members are the static fields of the enum's own type; the null-tolerant
+                // comparison keeps a field whose type could not be resolved rather than dropping
+                // it.
+                var constFields = enumSymbol.GetMembers().OfType<IFieldSymbol>()
+                    .Where(f => f.IsStatic && f.Type?.Equals(enumSymbol, SymbolEqualityComparer.Default) != false);
+
+                foreach (var field in constFields)
+                {
+                    var methodName = field.Name;
+                    interfaces.AppendLine($@"
+    public interface IOn{methodName}SceneLoadedHandler : IGlobalSubscriber
+    {{
+        void On{methodName}SceneLoaded();
+    }}");
+
+                    // The key is namespace-qualified, so an enum declared in the global namespace
+                    // or nested in a class produces a key that does not resolve.
+                    callbackCases.AppendLine($@"
+            _scenesActions.Add({enumSymbol.ContainingNamespace}.{enumSymbol.Name}.{methodName}, () => _eventBus.RaiseEvent<IOn{methodName}SceneLoadedHandler>(h => h.On{methodName}SceneLoaded()));
+");
+                }
+            }
+
+            // All scene enums share one file and one SetupScenesInfo body, so two enums with a
+            // member of the same name emit the same handler interface twice and fail to compile.
+            builder.AppendLine($@"#nullable enable
+#pragma warning disable CS0105
+using Code.Infrastructure.EventBus;
+#pragma warning restore CS0105
+
+namespace Code.Infrastructure.SceneLoader
+{{
+    public partial class SceneLoader
+    {{
+        partial void SetupScenesInfo()
+        {{
+{callbackCases}
+        }}
+    }}
+    
+{interfaces}
+}}
+");
+            
+            context.AddSource("SceneLoader.Generated.g.cs", SourceText.From(builder.ToString(), Encoding.UTF8));
+        }
+
+    }
+}
