@@ -1,0 +1,15 @@
+using System;
+using Code.Gameplay;
+using Code.Infrastructure.EventBus;
+using Code.Infrastructure.SceneLoader;
+
+// Unity would create these at startup; here the console does it and prints what each job gives.
+var eventBus = new EventBus();
+eventBus.Subscribe(new SceneHandler());
+
+var sceneLoader = new SceneLoader(eventBus);
+foreach (var sceneId in new[] { SceneId.Menu, SceneId.Level })
+{
+    Console.WriteLine($"LoadScene({sceneId})");
+    sceneLoader.LoadScene(sceneId);
+}
