@@ -13,3 +13,19 @@ foreach (var sceneId in new[] { SceneId.Menu, SceneId.Level })
     Console.WriteLine($"LoadScene({sceneId})");
     sceneLoader.LoadScene(sceneId);
 }
+
+eventBus.Subscribe(new PlayingStateWatcher());
+var stateMachine = new GameStateMachine(new GameContext(), eventBus);
+ChangeState(GameState.Playing);
+Console.WriteLine("AllowStateTransition(Playing)");
+stateMachine.AllowStateTransition(GameState.Playing);
+ChangeState(GameState.Playing);
+Console.WriteLine("AllowStateTransition(Loading)");
+stateMachine.AllowStateTransition(GameState.Loading);
+ChangeState(GameState.Loading);
+
+void ChangeState(GameState state)
+{
+    Console.WriteLine($"ChangeState({state})");
+    Console.WriteLine($"  returned {stateMachine.ChangeState(state)}");
+}

@@ -268,7 +268,7 @@ public class StateMachineGenerator : IIncrementalGenerator
         // Generate the state machine class
         sb.AppendLine($"public partial class {sm.Name} : AbstractStateMachine<{enumType.ToDisplayString(SymbolDisplayFormat.FullyQualifiedFormat)}, {contextType.ToDisplayString(SymbolDisplayFormat.FullyQualifiedFormat)}>");
         sb.AppendLine("{");
-        sb.AppendLine($"    public {sm.Name}({contextType.ToDisplayString(SymbolDisplayFormat.FullyQualifiedFormat)} context, EventBus.EventBus eventBus) : base(context)");
+        sb.AppendLine($"    public {sm.Name}({contextType.ToDisplayString(SymbolDisplayFormat.FullyQualifiedFormat)} context, global::Code.Infrastructure.EventBus.EventBus eventBus) : base(context)");
         sb.AppendLine("    {");
         if (states.Count == 0) sb.AppendLine("//I am retarded");
         foreach (var state in states)
