@@ -370,7 +370,7 @@ public class {configName} : ScriptableObject
         if (typeSymbol is INamedTypeSymbol namedType && namedType.IsGenericType)
         {
             var typeArguments = namedType.TypeArguments.Select(t => GetTypeDisplayName(t, compilation)).ToArray();
-            var constructedFrom = namedType.ConstructedFrom.ToDisplayString(SymbolDisplayFormat.MinimallyQualifiedFormat);
+            var constructedFrom = namedType.ConstructedFrom.Name;
             return $"{constructedFrom}<{string.Join(", ", typeArguments)}>";
         }
         
