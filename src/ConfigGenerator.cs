@@ -68,7 +68,8 @@ public class ConfigGenerator : IIncrementalGenerator
         // here and no files are generated.
         if (configTypes.IsDefaultOrEmpty) return;
 
-        var validTypes = configTypes.Where(t => t is not null).Select(t => t!).ToList();
+        // A partial class with attributes on two of its declarations is found twice; keep it once.
+        var validTypes = configTypes.Where(t => t is not null).Select(t => t!).Distinct<INamedTypeSymbol>(SymbolEqualityComparer.Default).ToList();
         if (!validTypes.Any()) return;
 
         // Получаем атрибуты из компиляции
@@ -113,12 +114,10 @@ public class ConfigGenerator : IIncrementalGenerator
                 if (member.GetAttributes().Any(attr => 
                     SymbolEqualityComparer.Default.Equals(attr.AttributeClass, toConfigAttributeSymbol)))
                 {
-                    // Adds a using for each marked field's namespace so the minimally qualified
-                    // type names written below still resolve in the generated file.
-                    if (member.Type.ContainingNamespace is not null && !member.Type.ContainingNamespace.IsGlobalNamespace)
-                    {
-                        usings.Add($"using {member.Type.ContainingNamespace.ToDisplayString()};");
-                    }
+                    // Adds a using for each marked field's namespace, and its element and type
+                    // arguments', so the minimally qualified type names written below still
+                    // resolve in the generated file.
+                    AddUsings(member.Type, usings);
 
                     var typeDisplayName = GetTypeDisplayName(member.Type, compilation);
                     fieldsBuilder.AppendLine($"public {typeDisplayName} {member.Name};");
@@ -237,12 +236,9 @@ public class {configName} : ScriptableObject
             }
 
             var configName = configType.Name + "Config";
-            // The global:: prefix is stripped and angle brackets become underscores. For example,
-            // global::Game.Player becomes Game.Player, which yields typeof(Game.PlayerConfig).
-            var sanitizedTypeName = configType.ToDisplayString(SymbolDisplayFormat.FullyQualifiedFormat)
-                .Replace("global::", "")
-                .Replace("<", "_")
-                .Replace(">", "_");
+            // The generated config class lies in the config type's namespace whether that type is
+            // nested or generic, so Game.Shop.Bag and Game.Bag<T> both yield typeof(Game.BagConfig).
+            var sanitizedTypeName = string.IsNullOrEmpty(configNamespace) ? configType.Name : $"{configNamespace}.{configType.Name}";
 
             if (multiple)
             {
@@ -358,6 +354,26 @@ public class {configName} : ScriptableObject
 }");
 
         context.AddSource("SystemConfigsReferences.Generated.cs", generatedCode.ToString());
+    }
+
+    private static void AddUsings(ITypeSymbol typeSymbol, HashSet<string> usings)
+    {
+        if (typeSymbol is IArrayTypeSymbol arrayType)
+        {
+            AddUsings(arrayType.ElementType, usings);
+            return;
+        }
+
+        if (typeSymbol.ContainingNamespace is not null && !typeSymbol.ContainingNamespace.IsGlobalNamespace)
+        {
+            usings.Add($"using {typeSymbol.ContainingNamespace.ToDisplayString()};");
+        }
+
+        if (typeSymbol is INamedTypeSymbol namedType)
+        {
+            foreach (var typeArgument in namedType.TypeArguments)
+                AddUsings(typeArgument, usings);
+        }
     }
 
     /// <summary>

@@ -99,8 +99,9 @@ public class StateMachineGenerator : IIncrementalGenerator
             return;
             
         // Convert to lists and filter out nulls
-        var nonNullStateMachineTypes = stateMachineTypes.Where(t => t is not null).ToList();
-        var nonNullStateTypes = stateTypes.Where(t => t is not null).ToList();
+        // A partial class with attributes on two of its declarations is found twice; keep it once.
+        var nonNullStateMachineTypes = stateMachineTypes.Where(t => t is not null).Distinct<INamedTypeSymbol>(SymbolEqualityComparer.Default).ToList();
+        var nonNullStateTypes = stateTypes.Where(t => t is not null).Distinct<INamedTypeSymbol>(SymbolEqualityComparer.Default).ToList();
         
         // Only proceed if we have actual state machines or states to process
         if (!nonNullStateMachineTypes.Any() && !nonNullStateTypes.Any())

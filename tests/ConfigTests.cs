@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Code.Infrastructure.Configs;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
@@ -46,6 +47,31 @@ namespace Game
 }");
 
             Assert.Contains("public Dictionary<string, List<int>> Items;", result.Generated("BagConfig.Generated.cs"));
+        }
+
+        [Fact]
+        public void TheGeneratedFilesReachANestedConfigAndTheTypesInsideItsFields()
+        {
+            var result = GeneratorRun.Run(new ConfigGenerator(), @"using System.Collections.Generic;
+namespace Game.Items { public class Item { } }
+namespace Game
+{
+    public class Shop { [Config(""Configs/Bag"")] public class Bag { [ToConfig] public List<Items.Item> Goods; [ToConfig] public Items.Item[] Spares; } }
+}");
+
+            Assert.Contains("using Game.Items;", result.Generated("BagConfig.Generated.cs"));
+            Assert.Contains("typeof(Game.BagConfig)", result.Generated("ConfigLocator.Generated.cs"));
+        }
+
+        [Fact]
+        public void APartialConfigWithAttributesOnTwoPartsIsWrittenOnce()
+        {
+            var result = GeneratorRun.Run(new ConfigGenerator(), @"
+[Config(""Configs/Bag"")] public partial class Bag { [ToConfig] public int Size; }
+[System.Serializable] public partial class Bag { }");
+
+            Assert.Null(result.Exception);
+            Assert.Single(Regex.Matches(result.Generated("SystemConfigsReferences.Generated.cs"), "Bag;"));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using Code.Infrastructure.Generators;
 using Code.Infrastructure.SceneLoader;
 using Xunit;
@@ -37,6 +38,19 @@ namespace Code.Tests
             var result = GeneratorRun.Run(new SceneLoaderGenerator(), "namespace Game { public enum Plain { A } }");
 
             Assert.Empty(result.GeneratedSources);
+        }
+
+        [Fact]
+        public void EnumsOutsideANamespaceOrInsideAClassAreKeyedByTheirFullNameAndShareTheHandler()
+        {
+            var result = GeneratorRun.Run(new SceneLoaderGenerator(), @"
+[SceneIdEnum] public enum Scene { Menu }
+namespace Game { public class Outer { [SceneIdEnum] public enum Scene { Menu } } }");
+            var generated = result.Generated("SceneLoader.Generated.g.cs");
+
+            Assert.Single(Regex.Matches(generated, "interface IOnMenuSceneLoadedHandler"));
+            Assert.Contains("_scenesActions.Add(global::Scene.Menu,", generated);
+            Assert.Contains("_scenesActions.Add(global::Game.Outer.Scene.Menu,", generated);
         }
     }
 }

@@ -83,6 +83,8 @@ namespace Game
     [StateMachine(typeof(Ctx), typeof(Mode))] public partial class Machine { }
     [StateMachine(typeof(OtherCtx), typeof(Mode))] public partial class OtherMachine { }
     [State(typeof(Mode), typeof(Ctx))] public partial class AState { }
+    [System.Serializable] public partial class Machine { }
+    [System.Serializable] public partial class AState { }
 }");
 
             Assert.Contains("new AState(", result.Generated("Game.Machine.StateMachine.Generated.cs"));

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using System.Text;
@@ -66,6 +67,7 @@ namespace Code.Infrastructure.Generators
             var builder = new StringBuilder();
             var callbackCases = new StringBuilder();
             var interfaces = new StringBuilder();
+            var interfaceNames = new HashSet<string>();
 
             foreach (var enumSymbol in enumList)
             {
@@ -81,22 +83,23 @@ namespace Code.Infrastructure.Generators
                 foreach (var field in constFields)
                 {
                     var methodName = field.Name;
-                    interfaces.AppendLine($@"
+                    // Members of the same name in two enums share one handler interface.
+                    if (interfaceNames.Add(methodName))
+                        interfaces.AppendLine($@"
     public interface IOn{methodName}SceneLoadedHandler : IGlobalSubscriber
     {{
         void On{methodName}SceneLoaded();
     }}");
 
-                    // The key is namespace-qualified, so an enum declared in the global namespace
-                    // or nested in a class produces a key that does not resolve.
+                    // The key is fully qualified, so an enum in the global namespace or nested in
+                    // a class resolves too.
                     callbackCases.AppendLine($@"
-            _scenesActions.Add({enumSymbol.ContainingNamespace}.{enumSymbol.Name}.{methodName}, () => _eventBus.RaiseEvent<IOn{methodName}SceneLoadedHandler>(h => h.On{methodName}SceneLoaded()));
+            _scenesActions.Add({enumSymbol.ToDisplayString(SymbolDisplayFormat.FullyQualifiedFormat)}.{methodName}, () => _eventBus.RaiseEvent<IOn{methodName}SceneLoadedHandler>(h => h.On{methodName}SceneLoaded()));
 ");
                 }
             }
 
-            // All scene enums share one file and one SetupScenesInfo body, so two enums with a
-            // member of the same name emit the same handler interface twice and fail to compile.
+            // All scene enums share one file and one SetupScenesInfo body.
             builder.AppendLine($@"#nullable enable
 #pragma warning disable CS0105
 using Code.Infrastructure.EventBus;
