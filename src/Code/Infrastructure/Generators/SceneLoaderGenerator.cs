@@ -33,19 +33,19 @@ namespace Code.Infrastructure.Generators
         private static INamedTypeSymbol GetSemanticTargetForGeneration(GeneratorSyntaxContext context)
         {
             var enumDeclarationSyntax = (EnumDeclarationSyntax)context.Node;
-            var symbol = context.SemanticModel.GetDeclaredSymbol(enumDeclarationSyntax) as INamedTypeSymbol;
+            var symbol = context.SemanticModel.GetDeclaredSymbol(enumDeclarationSyntax);
             if (symbol == null || symbol.TypeKind != TypeKind.Enum)
                 return null;
 
             // The lookup uses a metadata name with no namespace, so only an attribute class
             // declared in the global namespace as exactly SceneIdEnum is matched; if none exists,
             // nothing is generated.
-            var attributeData = context.SemanticModel.Compilation.GetTypeByMetadataName("SceneIdEnum");
-            if (attributeData == null)
+            var sceneIdEnumAttribute = context.SemanticModel.Compilation.GetTypeByMetadataName("SceneIdEnum");
+            if (sceneIdEnumAttribute == null)
                 return null;
 
             if (symbol.GetAttributes().Any(attr => 
-                    SymbolEqualityComparer.Default.Equals(attr.AttributeClass, attributeData)))
+                    SymbolEqualityComparer.Default.Equals(attr.AttributeClass, sceneIdEnumAttribute)))
             {
                 return symbol;
             }
@@ -60,7 +60,7 @@ namespace Code.Infrastructure.Generators
             if (enums.IsDefaultOrEmpty)
                 return;
 
-            var enumList = enums.Where(e => e != null).Cast<INamedTypeSymbol>().ToList();
+            var enumList = enums.Where(e => e != null).ToList();
             if (!enumList.Any())
                 return;
 
@@ -82,19 +82,19 @@ namespace Code.Infrastructure.Generators
 
                 foreach (var field in constFields)
                 {
-                    var methodName = field.Name;
+                    var sceneName = field.Name;
                     // Members of the same name in two enums share one handler interface.
-                    if (interfaceNames.Add(methodName))
+                    if (interfaceNames.Add(sceneName))
                         interfaces.AppendLine($@"
-    public interface IOn{methodName}SceneLoadedHandler : IGlobalSubscriber
+    public interface IOn{sceneName}SceneLoadedHandler : IGlobalSubscriber
     {{
-        void On{methodName}SceneLoaded();
+        void On{sceneName}SceneLoaded();
     }}");
 
                     // The key is fully qualified, so an enum in the global namespace or nested in
                     // a class resolves too.
                     callbackCases.AppendLine($@"
-            _scenesActions.Add({enumSymbol.ToDisplayString(SymbolDisplayFormat.FullyQualifiedFormat)}.{methodName}, () => _eventBus.RaiseEvent<IOn{methodName}SceneLoadedHandler>(h => h.On{methodName}SceneLoaded()));
+            _scenesActions.Add({enumSymbol.ToDisplayString(SymbolDisplayFormat.FullyQualifiedFormat)}.{sceneName}, () => _eventBus.RaiseEvent<IOn{sceneName}SceneLoadedHandler>(h => h.On{sceneName}SceneLoaded()));
 ");
                 }
             }
