@@ -27,13 +27,10 @@ public class StateMachineGenerator : IIncrementalGenerator
             .Where(static m => m is not null)
             .Collect();
         
-        // Get compilation to access types
-        var compilationProvider = context.CompilationProvider;
-        
         // Combine all data sources and generate code
         var combined = stateMachineProvider
             .Combine(stateProvider)
-            .Combine(compilationProvider);
+            .Combine(context.CompilationProvider);
             
         context.RegisterSourceOutput(combined, 
             static (spc, source) => Execute(spc, source.Left.Left, source.Left.Right, source.Right));
@@ -160,12 +157,11 @@ public class StateMachineGenerator : IIncrementalGenerator
             var states = allStates
                 .Where(st => 
                 {
-                    var stAttrs = st.GetAttributes();
-                    var attr = stAttrs.FirstOrDefault(a => SymbolEqualityComparer.Default.Equals(a.AttributeClass, stateAttributeSymbol));
+                    var attr = st.GetAttributes().FirstOrDefault(a => SymbolEqualityComparer.Default.Equals(a.AttributeClass, stateAttributeSymbol));
                     if (attr == null) return false;
                     
-                    var stateEnum = GetNamedTypeArgument(attr, "StateMachineEnumType");
-                    return stateEnum?.ToDisplayString(SymbolDisplayFormat.FullyQualifiedFormat) == 
+                    var stateContext = GetNamedTypeArgument(attr, "StateMachineEnumType");
+                    return stateContext?.ToDisplayString(SymbolDisplayFormat.FullyQualifiedFormat) == 
                            stateMachineContextType.ToDisplayString(SymbolDisplayFormat.FullyQualifiedFormat);
                 })
                 .ToList();
@@ -214,13 +210,14 @@ public class StateMachineGenerator : IIncrementalGenerator
                 continue;
                 
             // Get attribute parameters
-            var stateEnumType = GetNamedTypeArgument(attribute, "StateEnum");
-            var stateMachineContext = GetNamedTypeArgument(attribute, "StateMachineContext");
+            // These keys give the State's context and its enum (see GetNamedTypeArgument).
+            var stateContextType = GetNamedTypeArgument(attribute, "StateEnum");
+            var stateEnumType = GetNamedTypeArgument(attribute, "StateMachineContext");
             var isSilent = GetBooleanArgument(attribute, "SilentBitch");
             var hasRaisingEvent = stateRaisingEventAttributeSymbol != null && 
                                  state.HasAttribute(stateRaisingEventAttributeSymbol);
             
-            if (stateEnumType == null || stateMachineContext == null)
+            if (stateContextType == null || stateEnumType == null)
             {
                 context.ReportDiagnostic(Diagnostic.Create(
                     new DiagnosticDescriptor("SMG003", "Invalid State attribute", 
@@ -230,7 +227,7 @@ public class StateMachineGenerator : IIncrementalGenerator
             }
             
             // Generate the State class
-            var code = GenerateStateClassCode(state, stateEnumType, stateMachineContext, isSilent, hasRaisingEvent);
+            var code = GenerateStateClassCode(state, stateContextType, stateEnumType, isSilent, hasRaisingEvent);
             var fileName = $"{state.ContainingNamespace}.{state.Name}.State.Generated.cs"
                 .Replace("<", "_")
                 .Replace(">", "_")
@@ -304,7 +301,7 @@ public class StateMachineGenerator : IIncrementalGenerator
         return sb.ToString();
     }
     
-    private static string GenerateStateClassCode(INamedTypeSymbol state, INamedTypeSymbol stateEnumType, INamedTypeSymbol contextType, bool isSilent, bool hasRaisingEvent)
+    private static string GenerateStateClassCode(INamedTypeSymbol state, INamedTypeSymbol contextType, INamedTypeSymbol stateEnumType, bool isSilent, bool hasRaisingEvent)
     {
         var sb = new System.Text.StringBuilder();
         
@@ -335,7 +332,7 @@ public class StateMachineGenerator : IIncrementalGenerator
         string silent = "";
         if(!isSilent)
         {
-            silent = $" : BaseState<{contextType.ToDisplayString(SymbolDisplayFormat.FullyQualifiedFormat)}, {stateEnumType.ToDisplayString(SymbolDisplayFormat.FullyQualifiedFormat)}>";
+            silent = $" : BaseState<{stateEnumType.ToDisplayString(SymbolDisplayFormat.FullyQualifiedFormat)}, {contextType.ToDisplayString(SymbolDisplayFormat.FullyQualifiedFormat)}>";
         }
         sb.AppendLine($"public partial class {state.Name}{silent}");
         sb.AppendLine("{");     
@@ -367,7 +364,9 @@ public class StateMachineGenerator : IIncrementalGenerator
             constructorArgs[0].Value is INamedTypeSymbol firstType && 
             constructorArgs[1].Value is INamedTypeSymbol secondType)
         {
-            // First constructor arg is typically the context type, second is the enum type
+            // StateMachine takes the context type first and the enum type second. State takes its
+            // enum first and its context second, but its keys map to the same positions, so for a
+            // State "StateEnum" gives its context and "StateMachineContext" its enum.
             if (argumentName == "StateMachineContextType" || argumentName == "StateMachineContext")
                 return firstType;
             if (argumentName == "StateMachineEnumType" || argumentName == "StateEnum")
