@@ -89,7 +89,7 @@ public class ConfigGenerator : IIncrementalGenerator
             return;
         }
 
-        // The three generators must stay in step. The locator reads the member names and the
+        // The three kinds of file must stay in step. The locator reads the member names and the
         // Multiple flag that the references class declares from the same attribute data.
         GenerateConfigFiles(context, validTypes, configAttributeSymbol, toConfigAttributeSymbol, compilation);
         GenerateConfigLocator(context, validTypes, configAttributeSymbol, compilation);
@@ -238,17 +238,17 @@ public class {configName} : ScriptableObject
             var configName = configType.Name + "Config";
             // The generated config class lies in the config type's namespace whether that type is
             // nested or generic, so Game.Shop.Bag and Game.Bag<T> both yield typeof(Game.BagConfig).
-            var sanitizedTypeName = string.IsNullOrEmpty(configNamespace) ? configType.Name : $"{configNamespace}.{configType.Name}";
+            var qualifiedTypeName = string.IsNullOrEmpty(configNamespace) ? configType.Name : $"{configNamespace}.{configType.Name}";
 
             if (multiple)
             {
                 // The value read here is the SystemConfigsReferences member of the same name: a
                 // string when Multiple is set, otherwise an AssetReference.
-                loadContent.AppendLine($"_multipleConfigReferences.Add(typeof({sanitizedTypeName}Config), systemConfigsReferences.{configType.Name});");
+                loadContent.AppendLine($"_multipleConfigReferences.Add(typeof({qualifiedTypeName}Config), systemConfigsReferences.{configType.Name});");
             }
             else
             {
-                loadContent.AppendLine($"_singleConfigReferences.Add(typeof({sanitizedTypeName}Config), systemConfigsReferences.{configType.Name});");
+                loadContent.AppendLine($"_singleConfigReferences.Add(typeof({qualifiedTypeName}Config), systemConfigsReferences.{configType.Name});");
             }
         }
 
